@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using UmbraKit.Core.Models.AppSettings;
+using ServerSideRequestSettings = UmbraKit.Core.Models.AppSettings.ServerSideRequestSettings;
 using UmbraKit.Core.Services;
 using Umbraco.Cms.Core.Composing;
 using Umbraco.Cms.Core.DependencyInjection;
@@ -67,7 +68,7 @@ public class ContentComposer : IComposer
 
                         // A new Regex is built on every request for each RegEx rule; an invalid
                         // pattern throws here at request time, not at startup.
-                        if (rule.Type == ServerSideRequestSettings.ServerSideRequestRuleType.RegEx
+                        if (rule.Type == ServerSideRequestSettings.ServerSideRequestRuleType.Regex
                             && new System.Text.RegularExpressions.Regex(rule.Value).IsMatch(currentPath))
                         {
                             return true;
