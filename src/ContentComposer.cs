@@ -66,7 +66,7 @@ public class ContentComposer : IComposer
                             return true;
                         }
 
-                        // A new Regex is built on every request for each RegEx rule; an invalid
+                        // A new Regex is built on every request for each Regex rule; an invalid
                         // pattern throws here at request time, not at startup.
                         if (rule.Type == ServerSideRequestSettings.ServerSideRequestRuleType.Regex
                             && new System.Text.RegularExpressions.Regex(rule.Value).IsMatch(currentPath))

@@ -87,16 +87,16 @@ public class UmbraKitContentService : IUmbraKitContentService
                 foreach (var domain in umbracoDomains.Result)
                 {
                     var domainName = domain.DomainName.ToLowerInvariant();
-                    // Plain prefix test, so "example.com" also matches "example.com.other.net";
-                    // the longest match wins below.
-                    var isDomainMatch = currentDomain.StartsWith(domainName);
+                    // Prefix test up to a path or port boundary, so "example.com" does not match
+                    // "example.com.other.net"; the longest match wins below.
+                    var isDomainMatch = StartsWithDomain(currentDomain, domainName);
                     
-                    // Covers domains stored with a scheme, since currentDomain itself never
-                    // carries one.
-                    if (!isDomainMatch && currentDomain.StartsWith($"http://{domainName}"))
+                    // Covers domains stored with a scheme: currentDomain itself never carries one,
+                    // so each scheme is put in front of it.
+                    if (!isDomainMatch && StartsWithDomain($"http://{currentDomain}", domainName))
                     {
                         isDomainMatch = true;
-                    } else if (!isDomainMatch && currentDomain.StartsWith($"https://{domainName}"))
+                    } else if (!isDomainMatch && StartsWithDomain($"https://{currentDomain}", domainName))
                     {
                         isDomainMatch = true;
                     }
@@ -367,12 +367,12 @@ public class UmbraKitContentService : IUmbraKitContentService
             foreach (var domain in umbracoDomains.Result)
             {
                 var domainName = domain.DomainName.ToLowerInvariant();
-                var isDomainMatch = currentDomain.StartsWith(domainName);
+                var isDomainMatch = StartsWithDomain(currentDomain, domainName);
                 
-                if (!isDomainMatch && currentDomain.StartsWith($"http://{domainName}"))
+                if (!isDomainMatch && StartsWithDomain($"http://{currentDomain}", domainName))
                 {
                     isDomainMatch = true;
-                } else if (!isDomainMatch && currentDomain.StartsWith($"https://{domainName}"))
+                } else if (!isDomainMatch && StartsWithDomain($"https://{currentDomain}", domainName))
                 {
                     isDomainMatch = true;
                 }
@@ -407,5 +407,16 @@ public class UmbraKitContentService : IUmbraKitContentService
 
             return nodeId;
         }
+    }
+
+    /// <summary>
+    /// True when the host plus path starts with the domain and the domain ends there, at the end,
+    /// a "/" or a port.
+    /// </summary>
+    private static bool StartsWithDomain(string currentDomain, string domainName)
+    {
+        return currentDomain.StartsWith(domainName)
+               && (currentDomain.Length == domainName.Length || domainName.EndsWith('/')
+                   || currentDomain[domainName.Length] is '/' or ':');
     }
 }

@@ -42,6 +42,7 @@ public class ContentServiceTests(EnabledSite site)
 
         Assert.Equal((site.HomeA.Id, site.HomeA.Key), Home(content, "a.localhost", "/about"));
         Assert.Equal((site.SiteB.Id, site.SiteB.Key), Home(content, "a.localhost", "/en/page"));
+        Assert.Equal((site.Landing.Id, site.Landing.Key), Home(content, "c.localhost", "/"));
         Assert.Equal((0, Guid.Empty), Home(content, "unknown.localhost", "/"));
     }
 

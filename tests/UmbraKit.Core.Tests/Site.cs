@@ -63,7 +63,7 @@ public sealed class DisabledSite() : Site(false);
 /// Site A > Home A > About, Error; Site A > Settings A; Site B > Home B > Products;
 /// Global Library > Library Item; Global Settings > Settings Item; Landing (a root page).
 /// Domains: Home A "a.localhost", Home B "b.localhost/shop", Site B "a.localhost/en",
-/// Landing "http://c.localhost" (with a scheme, so only the routed domain finds it).
+/// Landing "http://c.localhost" (stored with a scheme).
 /// </summary>
 public sealed class EnabledSite : Site
 {
