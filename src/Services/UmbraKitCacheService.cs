@@ -46,7 +46,7 @@ public class UmbraKitCacheService : IUmbraKitCacheService
 
     public T? RequestCacheGet<T>(string cacheKey, Func<object> factory)
     {
-        return (T?)(object?)_appCaches.RequestCache.Get(cacheKey, factory);
+        return (T?)_appCaches.RequestCache.Get(cacheKey, factory);
     }
 
     public object? RuntimeCacheGet(string key)
