@@ -18,7 +18,7 @@ public class UmbraKitContentService : IUmbraKitContentService
 {
     // Services
     private readonly IUmbraKitCacheService _cacheService;
-    private readonly IUmbracoContextFactory _umbracoContext;
+    private readonly IUmbracoContextFactory _umbracoContextFactory;
     private readonly IHttpContextAccessor _httpContextAccessor;
     private readonly IScopeProvider _scopeProvider;
     private readonly IDomainService _domainService;
@@ -27,7 +27,7 @@ public class UmbraKitContentService : IUmbraKitContentService
 
     public UmbraKitContentService(
         IHttpContextAccessor httpContextAccessor,
-        IUmbracoContextFactory umbracoContext,
+        IUmbracoContextFactory umbracoContextFactory,
         IDomainService domainService,
         IScopeProvider scopeProvider,
         IUmbraKitCacheService cacheService,
@@ -35,7 +35,7 @@ public class UmbraKitContentService : IUmbraKitContentService
         IDocumentNavigationQueryService documentNavigationQueryService)
     {
         _httpContextAccessor = httpContextAccessor;
-        _umbracoContext = umbracoContext;
+        _umbracoContextFactory = umbracoContextFactory;
         _scopeProvider = scopeProvider;
         _cacheService = cacheService;
         _publishedContentStatusFilteringService = publishedContentStatusFilteringService;
@@ -60,7 +60,7 @@ public class UmbraKitContentService : IUmbraKitContentService
             // matching configured domains against host plus path.
             using var scope = _scopeProvider.CreateScope();
             {
-                using var reference = _umbracoContext.EnsureUmbracoContext();
+                using var reference = _umbracoContextFactory.EnsureUmbracoContext();
 
                 var nodeId = 0;
                 
@@ -136,7 +136,7 @@ public class UmbraKitContentService : IUmbraKitContentService
     private IPublishedContent? GetHomeFromCurrentPage()
     {
         using var scope = _scopeProvider.CreateScope();
-        using var reference = _umbracoContext.EnsureUmbracoContext();
+        using var reference = _umbracoContextFactory.EnsureUmbracoContext();
         
         // Get current published content as the starting point
         var currentNode = reference.UmbracoContext.PublishedRequest?.PublishedContent;
@@ -184,7 +184,7 @@ public class UmbraKitContentService : IUmbraKitContentService
     public T? GetSite<T>() where T : class
     {
         using var scope = _scopeProvider.CreateScope();
-        using var reference = _umbracoContext.EnsureUmbracoContext();
+        using var reference = _umbracoContextFactory.EnsureUmbracoContext();
         
         var content = reference.UmbracoContext.Content;
         // Home id 0 from a failed lookup gives no content, so this returns default.
@@ -206,7 +206,7 @@ public class UmbraKitContentService : IUmbraKitContentService
     public T? GetById<T>(int nodeId) where T : class
     {
         using var scope = _scopeProvider.CreateScope();
-        using var reference = _umbracoContext.EnsureUmbracoContext();
+        using var reference = _umbracoContextFactory.EnsureUmbracoContext();
         
         return reference.UmbracoContext.Content?.GetById(nodeId) as T;
         
@@ -215,7 +215,7 @@ public class UmbraKitContentService : IUmbraKitContentService
     public T? GetById<T>(Guid nodeGuid) where T : class
     {
         using var scope = _scopeProvider.CreateScope();
-        using var reference = _umbracoContext.EnsureUmbracoContext();
+        using var reference = _umbracoContextFactory.EnsureUmbracoContext();
         
         return reference.UmbracoContext.Content?.GetById(nodeGuid) as T;
         
@@ -267,7 +267,7 @@ public class UmbraKitContentService : IUmbraKitContentService
     
     public T? GetGlobalLibrary<T>() where T : class, IPublishedContent
     {
-        using var reference = _umbracoContext.EnsureUmbracoContext();
+        using var reference = _umbracoContextFactory.EnsureUmbracoContext();
         
         IPublishedContent? globalLibrary = null;
         
@@ -298,7 +298,7 @@ public class UmbraKitContentService : IUmbraKitContentService
     
     public T? GetGlobalSettings<T>() where T : class, IPublishedContent
     {
-        using var reference = _umbracoContext.EnsureUmbracoContext();
+        using var reference = _umbracoContextFactory.EnsureUmbracoContext();
 
         IPublishedContent? globalSettings = null;
         
@@ -340,7 +340,7 @@ public class UmbraKitContentService : IUmbraKitContentService
        
         using var scope = _scopeProvider.CreateScope();
         {
-            using var reference = _umbracoContext.EnsureUmbracoContext();
+            using var reference = _umbracoContextFactory.EnsureUmbracoContext();
 
             var nodeId = Guid.Empty;
             
