@@ -117,10 +117,10 @@ public class UmbraKitContentService : IUmbraKitContentService
 
                 if (matches.Any())
                 {
-                    var siteId = matches.MaxBy(d => d.Rank);
-                    if (siteId is not null)
+                    var siteMatch = matches.MaxBy(d => d.Rank);
+                    if (siteMatch is not null)
                     {
-                        nodeId = siteId.Id;
+                        nodeId = siteMatch.Id;
                     }
                 }
 
@@ -349,10 +349,10 @@ public class UmbraKitContentService : IUmbraKitContentService
             {
                 if (reference.UmbracoContext.PublishedRequest?.Domain is not null)
                 {
-                    var siteId = reference.UmbracoContext
+                    var siteNode = reference.UmbracoContext
                         .Content?.GetById(reference.UmbracoContext.PublishedRequest.Domain.ContentId);
 
-                    return siteId?.Key ?? Guid.Empty;
+                    return siteNode?.Key ?? Guid.Empty;
                 }
             }
             
@@ -394,13 +394,13 @@ public class UmbraKitContentService : IUmbraKitContentService
             if (matches.Any())
             {
                 // Highest Rank first, i.e. the longest matching domain name, like GetHomeId.
-                var siteNodeId = matches.OrderByDescending(d => d.Rank).FirstOrDefault();
-                if (siteNodeId is not null)
+                var siteMatch = matches.OrderByDescending(d => d.Rank).FirstOrDefault();
+                if (siteMatch is not null)
                 {
-                    var siteId = reference.UmbracoContext.Content?.GetById(siteNodeId.Id);
-                    if (siteId is not null)
+                    var siteNode = reference.UmbracoContext.Content?.GetById(siteMatch.Id);
+                    if (siteNode is not null)
                     {
-                        nodeId = siteId.Key;
+                        nodeId = siteNode.Key;
                     }
                 }
             }
